@@ -81,13 +81,12 @@ namespace IridiumTest
             // attaches GPS string to Date:Time and Sig Quality and sends it to SBDWT
             sbTemp.Clear();
 
-            // Date and time are read by two separate DateTime.Now calls, so a message built across
-            // midnight can mix two days.
-            sbTemp.Append(DateTime.Now.ToString("yyyy-MM-dd"));
+            // Date and time come from one read of the clock, in UTC.
+            DateTime now = DateTime.UtcNow;
+            sbTemp.Append(now.ToString("yyyy-MM-dd"));
             sbTemp.Append("T");
-            sbTemp.Append(DateTime.Now.ToString("HH:mm:ss"));
-            // Local time is used, but a "Z" is appended; e.g. "2024-01-02T10:00:00Z,SQ = 3,"
-            // precedes the GPS text.
+            sbTemp.Append(now.ToString("HH:mm:ss"));
+            // e.g. "2024-01-02T10:00:00Z,SQ = 3," precedes the GPS text.
             sbTemp.Append("Z,");
 
             sbTemp.Append("SQ = ");
