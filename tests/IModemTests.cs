@@ -23,7 +23,7 @@ namespace IridiumTest
         private static string Received()
         {
             string text = "";
-            var buffer = new byte[256];
+            var buffer = new byte[1];
             while (!text.EndsWith("\r"))
             {
                 var read = modem.ReadAsync(buffer, 0, buffer.Length);
@@ -41,6 +41,7 @@ namespace IridiumTest
             IModem.parseSQ(Encoding.ASCII.GetBytes("+CSQ:4"));
             IModem.parseSQ(Encoding.ASCII.GetBytes("+SBDI: 1, 1, 0, 0, 0, 0"));
             IModem.loadSBDWT("gps\r");
+            Assert.Equal("AT+SBDWT\r", Received());
             Assert.EndsWith("Z,SQ = 4,gps\r", Received());
         }
 
