@@ -156,11 +156,11 @@ namespace IridiumTest
             // takes sigQuality from CSQ after response and 
             // saves it
 
-            if (inBytes[0] == (byte)'+' &&
-                inBytes[1] == (byte)'C' &&
-                inBytes[2] == (byte)'S' &&
-                inBytes[3] == (byte)'Q')
-                SignalQuality = inBytes[5] - (byte)'0';
+            if (inBytes[0] == '+' &&
+                inBytes[1] == 'C' &&
+                inBytes[2] == 'S' &&
+                inBytes[3] == 'Q')
+                SignalQuality = inBytes[5] - '0';
         }
     }
 }
